@@ -19,6 +19,7 @@ namespace KNmPicexBD.ServiceReference {
         object AS_DataRequest(string ProviderName, object[] Data);
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPicexWCF/AS_GetProviderNames", ReplyAction="http://kactus/IKNmPicexWCF/AS_GetProviderNamesResponse")]
+        [System.ServiceModel.ServiceKnownTypeAttribute(typeof(object[]))]
         object AS_GetProviderNames();
         
         [System.ServiceModel.OperationContractAttribute(Action="http://kactus/IKNmPicexWCF/AS_GetParams", ReplyAction="http://kactus/IKNmPicexWCF/AS_GetParamsResponse")]
