@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
 using System.Threading;
+using KactusDiscovery;
 using KNmPicexBD.ServiceReference;
 
 namespace AppServer
@@ -28,13 +29,14 @@ namespace AppServer
         {
             Uri address = new Uri("net.tcp://127.0.0.1:" + port + "/" + name);
             ServiceHost host = new ServiceHost(typeof(AppServerService), address);
-            host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "");
+            KnownTypesBehavior.Apply(host.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "").Contract);
             host.Open();
             return host;
         }
     }
 
-    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession)]
+    // Sin IncludeExceptionDetailInFaults, Mono cambia el texto de cada FaultException por uno generico.
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.PerSession, IncludeExceptionDetailInFaults = true)]
     public class AppServerService : IAppServerService
     {
         // Proveedores MIDAS: registros y parametros por nombre. Son estaticos para sobrevivir a
