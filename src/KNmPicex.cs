@@ -18,8 +18,7 @@ namespace KNmPicexBD
     public class KNmPicex : IKNmPicex, Midas.IAppServer, IDisposable
     {
         /// <summary>
-        /// Replaced wholesale by Set_Appserver. The old channel is not closed there, so only the
-        /// last one is closed in Dispose.
+        /// Replaced by Set_Appserver, which first closes the old channel through Dispose.
         /// </summary>
         private ServiceReference.IAppServerService com;
         /// <summary>
@@ -649,6 +648,7 @@ namespace KNmPicexBD
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            Dispose();
             // The channel proxy from the wrapper is cast to IClientChannel in Dispose to close it.
             com = new ServiceWrapper<KNmPicexBD.ServiceReference.IAppServerService>(valueA, valueB).Channel;
         }

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using KNmPicexBD;
@@ -223,12 +224,15 @@ namespace KNmPicexBD.Tests
         public void Reconexion_EjecutarSQLRepiteElLogin()
         {
             KNmPicex appServer = Conectar("pedro");
+            IClientChannel anterior = (IClientChannel)typeof(KNmPicex).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(appServer);
             servidor.Reiniciar();
 
             object dataOut;
             string error;
             Assert.Equal(0, appServer.EjecutarSQL(new object[] { "select 2" }, out dataOut, out error));
             Assert.Equal(new object[] { "select 2" }, dataOut);
+            // The channel that the reconnect replaced is closed.
+            Assert.Equal(CommunicationState.Closed, anterior.State);
         }
 
         [Fact]
