@@ -1,10 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.ServiceModel.Channels;
-using System.ServiceModel.Security;
-using System.ServiceModel.Description;
-using System.ServiceModel;
-using System.ServiceModel.Configuration;
 
 namespace KNmPicexBD
 {

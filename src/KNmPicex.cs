@@ -1,5 +1,4 @@
 using KactusDiscovery;
-using KNmPicexBD;
 using System;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
