@@ -184,8 +184,7 @@ namespace KNmPicexBD
 
             try
             {
-                object retVal = com.AS_DataRequest(ProviderName, data);
-                return retVal;
+                return com.AS_DataRequest(ProviderName, data);
             }
             catch (FaultException ex)
             {
@@ -194,9 +193,7 @@ namespace KNmPicexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retVal = com.AS_DataRequest(ProviderName, data);
-
-                return retVal;
+                return com.AS_DataRequest(ProviderName, data);
             }
             catch (TimeoutException ex)
             {
@@ -214,8 +211,7 @@ namespace KNmPicexBD
         {
             try
             {
-                object retVal = com.AS_GetProviderNames();
-                return retVal;
+                return com.AS_GetProviderNames();
             }
             catch (FaultException ex)
             {
@@ -224,9 +220,7 @@ namespace KNmPicexBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object retVal = com.AS_GetProviderNames();
-
-                return retVal;
+                return com.AS_GetProviderNames();
             }
             catch (TimeoutException ex)
             {
@@ -242,8 +236,7 @@ namespace KNmPicexBD
         {
             try
             {
-                object retVal = com.AS_GetParams(ProviderName, ref OwnerData);
-                return retVal;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -254,8 +247,7 @@ namespace KNmPicexBD
                 //Si el servidor esta offline lanzo excepcion. 
                 InicializaServer();
 
-                object retVal = com.AS_GetParams(ProviderName, ref OwnerData);
-                return retVal;
+                return com.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -274,11 +266,10 @@ namespace KNmPicexBD
         {
             try
             {
-                object retVal = com.AS_RowRequest(ProviderName,
-                                                   Row,
-                                                   RequestType,
-                                                   ref OwnerData);
-                return retVal;
+                return com.AS_RowRequest(ProviderName,
+                                         Row,
+                                         RequestType,
+                                         ref OwnerData);
             }
             catch (FaultException ex)
             {
@@ -289,11 +280,10 @@ namespace KNmPicexBD
                 //Si el servidor esta offline lanzo excepcion. 
                 InicializaServer();
 
-                object retVal = com.AS_RowRequest(ProviderName,
-                                                  Row,
-                                                  RequestType,
-                                                  ref OwnerData);
-                return retVal;
+                return com.AS_RowRequest(ProviderName,
+                                         Row,
+                                         RequestType,
+                                         ref OwnerData);
             }
             catch (TimeoutException ex)
             {
@@ -424,8 +414,7 @@ namespace KNmPicexBD
 
             try
             {
-                DateTime retVal = com.BuscarFechaServidor();
-                return retVal;
+                return com.BuscarFechaServidor();
             }
             catch (FaultException ex)
             {
@@ -511,9 +500,7 @@ namespace KNmPicexBD
             {
                 object[] _pDataIN = (object[])pDataIN;
 
-                 int retVal = com.GenerarRMT(_pDataIN);
-
-                return retVal;
+                return com.GenerarRMT(_pDataIN);
             }
             catch (FaultException ex)
             {
